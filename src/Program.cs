@@ -35,7 +35,7 @@ namespace QRCode
             UInt16 iQRMargin = 0; //为兼容QR库，QR码版本大于40时，采用系统默认的留白大小;
 
             //存储各个版本条码比例相关的xml
-            doc.Load(AppDomain.CurrentDomain.BaseDirectory + "\\CBBSizes.xml");
+            doc.Load(AppDomain.CurrentDomain.BaseDirectory + "CBBSizes.xml");
 
             // args[2] is matched as text against the version attribute. If no size element
             // matches, or it has no qrSize attribute, the margin stays 0.
