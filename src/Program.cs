@@ -76,7 +76,7 @@ namespace QRCode
             UInt16 newH = (UInt16)(h + iQRMargin);
             w += iQRMargin;
 
-            QRSetSize(newH, w);
+            QRSetSize(w, newH);
 
             QRSaveAsBMP(args[1]);                       //输出文件,格式为bmp
         }
