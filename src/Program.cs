@@ -71,12 +71,10 @@ namespace QRCode
             h = ah[0];
             w = aw[0];
 
-            // The cast is needed because adding two UInt16 values gives an int. A sum above 65535
-            // wraps around, so for example 300 + 20 gives 320.
-            UInt16 newH = (UInt16)(h + iQRMargin);
+            h += iQRMargin;
             w += iQRMargin;
 
-            QRSetSize(w, newH);
+            QRSetSize(w, h);
 
             QRSaveAsBMP(args[1]);                       //输出文件,格式为bmp
         }
